@@ -25,9 +25,9 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static uint __exit_list_size_app_domain;
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+  internal static unsafe void* __onexitbegin_app_domain;
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* __onexitend_app_domain;
+  internal static unsafe void* __onexitend_app_domain;
   [FixedAddressValueType]
   internal static unsafe void* lockHandle;
   [FixedAddressValueType]
@@ -37,7 +37,7 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* _getFiberPtrId();
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "_amsg_exit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void _amsg_exit(int p0);
@@ -46,112 +46,106 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern void __security_init_cookie();
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void Sleep(uint p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcm90.dll", EntryPoint = "ThrowModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void ThrowModuleLoadException(string p0, Exception p1);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcm90.dll", EntryPoint = "ThrowModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void ThrowModuleLoadException(string p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcm90.dll", EntryPoint = "RaiseLoadError", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void RaiseLoadError();
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcm90.dll", EntryPoint = "ThrowNestedModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void ThrowNestedModuleLoadException(Exception p0, Exception p1);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void RegisterModuleUninitializer(EventHandler p0);
+  public static partial void RegisterModuleUninitializer(EventHandler p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern void _cexit();
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* _encode_pointer(void* p0);
+  public static unsafe partial void* _encode_pointer(void* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-  [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* _decode_pointer(void* p0);
+  public static unsafe partial void* _decode_pointer(void* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* _encoded_null();
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* @new(uint p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", EntryPoint = "SysFreeString", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void SysFreeString(char* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("ole32.dll", EntryPoint = "CoTaskMemFree", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void CoTaskMemFree(void* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", EntryPoint = "OleCreatePropertyFrame", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int OleCreatePropertyFrame(HWND__* p0, uint p1, uint p2, char* p3, uint p4, IUnknown** p5, uint p6, _GUID* p7, uint p8, uint p9, void* p10);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void delete(void* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "memset", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* memset(void* p0, int p1, uint p2);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", EntryPoint = "VariantInit", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void VariantInit(tagVARIANT* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcrt.dll", EntryPoint = "memcmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int memcmp(void* p0, void* p1, uint p2);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("ole32.dll", EntryPoint = "CoCreateInstance", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int CoCreateInstance(_GUID* p0, IUnknown* p1, uint p2, _GUID* p3, void** p4);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", EntryPoint = "VariantClear", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe int VariantClear(tagVARIANT* p0);
 
-  [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", EntryPoint = "SysAllocString", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe char* SysAllocString(char* p0);
@@ -520,7 +514,7 @@ internal partial class Module1
       // 128 bytes hold 32 entries of 4 bytes each. Begin and end start equal because the list is
       // empty, and both are kept encoded via _encode_pointer.
       IntPtr table = Marshal.AllocHGlobal(128);
-      bs = (delegate*<void>*)_encode_pointer(table.ToPointer());
+      bs = _encode_pointer(table.ToPointer());
       bt = bs;
       br = 32u;
       result = 1;
@@ -532,7 +526,7 @@ internal partial class Module1
     // Same 128-byte, 32-entry layout as _initatexit_m, but for the per-appdomain exit list.
     if (InitializeLock()) {
       IntPtr table = Marshal.AllocHGlobal(128);
-      __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(table.ToPointer());
+      __onexitbegin_app_domain = _encode_pointer(table.ToPointer());
       __onexitend_app_domain = __onexitbegin_app_domain;
       __exit_list_size_app_domain = 32u;
     }
@@ -564,22 +558,31 @@ internal partial class Module1
     return result;
   }
   internal static unsafe int QueryInterface(WebCamLib.SampleGrabberCB* t, _GUID* riid, void** ppvObject) {
-    int result = -2147467259;
+    // The object answers for IUnknown and ISampleGrabberCB alone, with itself and one more reference.
+    Guid unknown = new Guid("00000000-0000-0000-C000-000000000046");
+    Guid grabber = new Guid("0579154A-2B53-4994-B0D0-E773148EFF85");
+    if (GuidsEqual(riid, (_GUID*)&unknown) != 0 || GuidsEqual(riid, (_GUID*)&grabber) != 0) {
+      *ppvObject = t;
+      AddRef(t);
+      return 0;
+    }
+    *ppvObject = null;
+    int result = -2147467262;
     return result;
   }
   /// <summary>
-  /// The reference count lives at byte offset 4 of the callback object. The returned value is the
-  /// count after the increment.
+  /// The reference count lives right after the vtable pointer, at byte offset IntPtr.Size of the
+  /// callback object. The returned value is the count after the increment.
   /// </summary>
   internal static unsafe uint AddRef(WebCamLib.SampleGrabberCB* t) {
-    *(int*)((nint)t + 4) = *(int*)((nint)t + 4) + 1;
-    uint result = (uint)(*(int*)((nint)t + 4));
+    *(int*)((nint)t + IntPtr.Size) = *(int*)((nint)t + IntPtr.Size) + 1;
+    uint result = (uint)(*(int*)((nint)t + IntPtr.Size));
     return result;
   }
   internal static unsafe uint Release(WebCamLib.SampleGrabberCB* t) {
     // The new count is read into num before delete, so t is not touched after it has been freed.
     // Any count at or below 0 frees the object.
-    int num = (*(int*)((nint)t + 4) = *(int*)((nint)t + 4) - 1);
+    int num = (*(int*)((nint)t + IntPtr.Size) = *(int*)((nint)t + IntPtr.Size) - 1);
     if (num <= 0) {
       delete(t);
     }

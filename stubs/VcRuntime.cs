@@ -1,0 +1,132 @@
+// Stand-in for the Visual C++ runtime's startup support that the C++ compiler links into a
+// mixed-mode module: the types and Module1 members that the module start and unload use. A
+// managed-only build has no native globals, so no native initialization step runs.
+using System;
+using System.Runtime.InteropServices;
+
+namespace b
+{
+  internal class Progress
+  {
+    internal enum State { __none, Started, Finished }
+  }
+
+  /// <summary>
+  /// Holds the handle of the error message that names the start phase being run.
+  /// </summary>
+  [StructLayout(LayoutKind.Sequential, Size = 4)]
+  internal struct LanguageSupport
+  {
+  }
+
+  internal class ThisModule
+  {
+  }
+}
+
+/// <summary>
+/// A 4-byte GCHandle slot.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct e
+{
+}
+
+internal enum __enative_startup_state { __uninitialized, __initializing, __initialized }
+
+internal partial class Module1
+{
+  // uint.MaxValue: unset, as no DllMain runs.
+  internal static uint __native_dllmain_reason = uint.MaxValue;
+  internal static uint __native_vcclrit_reason = uint.MaxValue;
+  internal static __enative_startup_state __native_startup_state;
+  // Per-process initialization done.
+  internal static bool bc;
+  // The default domain was entered.
+  internal static bool bd;
+  // Native initialization done.
+  internal static bool be;
+  // Native initialization done by the module start.
+  internal static bool bn;
+  // Domains that hold the module.
+  internal static int bf;
+  // The process exit list: begin and end (encoded), and size.
+  internal static unsafe void* bs;
+  internal static unsafe void* bt;
+  internal static uint br;
+
+  internal static bool cz() {
+    return false;
+  }
+  internal static bool da() {
+    return false;
+  }
+  internal static unsafe void dd() {
+    KeepAliveCallback(null);
+  }
+  internal static unsafe void ds(b.LanguageSupport* t) {
+    domainFlag = AppDomain.CurrentDomain.IsDefaultAppDomain();
+    if (domainFlag) {
+      bd = true;
+      thirdState = b.Progress.State.Started;
+      _initatexit_m();
+      thirdState = b.Progress.State.Finished;
+      bc = true;
+    }
+    else if (NeedsInitialization()) {
+      InitializeDefaultDomain(t);
+    }
+    fourthState = b.Progress.State.Started;
+    _initatexit_app_domain();
+    fourthState = b.Progress.State.Finished;
+    initialized = 1;
+    RegisterUnloadEvents(t);
+  }
+  internal static unsafe void dv() {
+    if (GetInitializedFlag()) {
+      DomainExitCallback(null);
+    }
+  }
+  internal static unsafe void eh(object value) {
+    lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+  }
+  internal static object ei() {
+    ValueType t = GetLockHandle();
+    return t == null ? null : ((GCHandle)t).Target;
+  }
+  internal static unsafe void ej() {
+    ((GCHandle)GetLockHandle()).Free();
+    lockHandle = null;
+  }
+  internal static unsafe void _app_exit_callback() {
+    __onexitbegin_app_domain = RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
+  }
+  internal static unsafe void _exit_callback() {
+    bs = RunExitList(bs, bt);
+  }
+  /// <summary>
+  /// Calls the list's entries, the last registered first, frees its table and drops the lock
+  /// reference that _initatexit_* took. Returns the cleared begin.
+  /// </summary>
+  internal static unsafe void* RunExitList(void* begin, void* end) {
+    void** first = (void**)_decode_pointer(begin);
+    if (first != null) {
+      for (void** entry = (void**)_decode_pointer(end); --entry >= first;) {
+        ((delegate*<void>)_decode_pointer(*entry))();
+      }
+      Marshal.FreeHGlobal((IntPtr)first);
+      TerminateLock();
+    }
+    return null;
+  }
+  public static partial void RegisterModuleUninitializer(EventHandler p0) {
+    AppDomain.CurrentDomain.DomainUnload += p0;
+    AppDomain.CurrentDomain.ProcessExit += p0;
+  }
+  public static unsafe partial void* _encode_pointer(void* p0) {
+    return p0;
+  }
+  public static unsafe partial void* _decode_pointer(void* p0) {
+    return p0;
+  }
+}
