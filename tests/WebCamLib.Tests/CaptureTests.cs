@@ -10,6 +10,7 @@ public class CaptureTests : IDisposable
 {
   private readonly CameraMethods cameras;
   private int frames;
+  private int lastSize;
   private byte[] lastFrame;
 
   public CaptureTests()
@@ -17,7 +18,7 @@ public class CaptureTests : IDisposable
     ShippedCameras.Use();
     cameras = new CameraMethods();
     cameras.OnImageCapture += (size, bytes) => {
-      Assert.Equal(size, bytes.Length);
+      lastSize = size;
       lastFrame = bytes;
       Interlocked.Increment(ref frames);
     };
@@ -47,6 +48,7 @@ public class CaptureTests : IDisposable
     Assert.Equal(2, height);
     byte[] row = { 0, 0, 255, 0, 0, 255, 0, 0, 255, 0, 0, 0 };
     Assert.Equal(new[] { row, row }.SelectMany(r => r), lastFrame);
+    Assert.Equal(lastFrame.Length, lastSize);
     Assert.Equal(1, cameras.ActiveCameraIndex);
   }
 
