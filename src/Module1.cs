@@ -560,7 +560,7 @@ internal partial class Module1
   internal static unsafe int QueryInterface(WebCamLib.SampleGrabberCB* t, _GUID* riid, void** ppvObject) {
     // The object answers for IUnknown and ISampleGrabberCB alone, with itself and one more reference.
     Guid unknown = new Guid("00000000-0000-0000-C000-000000000046");
-    Guid grabber = new Guid("0579154A-2B53-4994-B0D0-E773148EFF85");
+    Guid grabber = DirectShow.CaptureGraph.IID_ISampleGrabberCB;
     if (GuidsEqual(riid, (_GUID*)&unknown) != 0 || GuidsEqual(riid, (_GUID*)&grabber) != 0) {
       *ppvObject = t;
       AddRef(t);

@@ -40,6 +40,8 @@ public static class DeviceEnumerator
 /// </summary>
 public unsafe class CaptureGraph
 {
+  public static readonly Guid IID_ISampleGrabberCB = new Guid("0579154A-2B53-4994-B0D0-E773148EFF85");
+
   private readonly byte[] frame;
   private readonly ManualResetEvent stopping = new ManualResetEvent(false);
   private void* callback;
@@ -65,7 +67,7 @@ public unsafe class CaptureGraph
   /// </summary>
   public void SetCallback(void* callbackObject)
   {
-    Guid iid = new Guid("0579154A-2B53-4994-B0D0-E773148EFF85");
+    Guid iid = IID_ISampleGrabberCB;
     void* grabber;
     var queryInterface = (delegate*<void*, Guid*, void**, int>)(*(void***)callbackObject)[0];
     if (queryInterface(callbackObject, &iid, &grabber) != 0) {
