@@ -4,7 +4,7 @@ internal partial class Module1
   /// The module start: runs the first time the library touches Module1.
   /// </summary>
   static unsafe Module1() {
-    b.LanguageSupport t = default;
+    CrtImplementationDetails.LanguageSupport t = default;
     CreateLanguageSupport(&t);
     try {
       Initialize(&t);

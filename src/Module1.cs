@@ -11,17 +11,17 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static int exitHandled;
   [FixedAddressValueType]
-  internal static b.Progress.State firstState;
+  internal static CrtImplementationDetails.Progress.State firstState;
   [FixedAddressValueType]
   internal static bool domainFlag;
   [FixedAddressValueType]
-  internal static b.Progress.State secondState;
+  internal static CrtImplementationDetails.Progress.State secondState;
   [FixedAddressValueType]
   internal static int initialized;
   [FixedAddressValueType]
-  internal static b.Progress.State thirdState;
+  internal static CrtImplementationDetails.Progress.State thirdState;
   [FixedAddressValueType]
-  internal static b.Progress.State fourthState;
+  internal static CrtImplementationDetails.Progress.State fourthState;
   [FixedAddressValueType]
   internal static uint __exit_list_size_app_domain;
   [FixedAddressValueType]
@@ -258,28 +258,28 @@ internal partial class Module1
     domainFlag = false;
   }
   internal static void ResetThirdState() {
-    thirdState = b.Progress.State.__none;
+    thirdState = CrtImplementationDetails.Progress.State.__none;
   }
   internal static void ResetSecondState() {
-    secondState = b.Progress.State.__none;
+    secondState = CrtImplementationDetails.Progress.State.__none;
   }
   internal static void ResetFourthState() {
-    fourthState = b.Progress.State.__none;
+    fourthState = CrtImplementationDetails.Progress.State.__none;
   }
   internal static void ResetFirstState() {
-    firstState = b.Progress.State.__none;
+    firstState = CrtImplementationDetails.Progress.State.__none;
   }
-  internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* t) {
+  internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* t) {
     // The message is stored before the work runs, so a failure in dd reports this phase.
-    SetHandleTarget((e*)t, "The C++ module failed to load while attempting to " +
+    SetHandleTarget((StringHandle*)t, "The C++ module failed to load while attempting to " +
     "initialize the default appdomain." +
     "\n");
     dd();
   }
   [DebuggerStepThrough]
-  internal static unsafe void RegisterUnloadEvents(b.LanguageSupport* t) {
+  internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* t) {
     // Set before registering, so a failure here is reported with the unload-registration message.
-    SetHandleTarget((e*)t, "The C++ module failed to load during registration f" +
+    SetHandleTarget((StringHandle*)t, "The C++ module failed to load during registration f" +
     "or the unload events." +
     "\n");
     RegisterModuleUninitializer(OnDomainUnload);
@@ -320,7 +320,7 @@ internal partial class Module1
   }
   [DebuggerStepThrough]
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-  internal static unsafe void CleanupOnFailure(b.LanguageSupport* t, Exception innerException) {
+  internal static unsafe void CleanupOnFailure(CrtImplementationDetails.LanguageSupport* t, Exception innerException) {
     try {
       bool t0 = Interlocked.Decrement(ref bf) == 0;
       RunAppExitCallback();
@@ -337,13 +337,13 @@ internal partial class Module1
   }
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   [DebuggerStepThrough]
-  internal static unsafe void Initialize(b.LanguageSupport* t) {
+  internal static unsafe void Initialize(CrtImplementationDetails.LanguageSupport* t) {
     bool t0 = false;
     // The increment sits in a finally block so it cannot be cut short part way. t0 records that it
     // happened, so cleanup undoes only an increment that really took place.
     RuntimeHelpers.PrepareConstrainedRegions();
     try {
-      SetHandleTarget((e*)t, "The C++ module failed to load." +
+      SetHandleTarget((StringHandle*)t, "The C++ module failed to load." +
       "\n");
       RuntimeHelpers.PrepareConstrainedRegions();
       try {
@@ -360,27 +360,27 @@ internal partial class Module1
       }
       // The handle target is whichever phase message was set last, so the error names the step
       // that failed.
-      ThrowModuleLoadException(GetHandleTarget((e*)t), innerException);
+      ThrowModuleLoadException(GetHandleTarget((StringHandle*)t), innerException);
     }
     catch {
       if (t0) {
         CleanupOnFailure(t, null);
       }
-      ThrowModuleLoadException(GetHandleTarget((e*)t), null);
+      ThrowModuleLoadException(GetHandleTarget((StringHandle*)t), null);
     }
   }
   /// <summary>
   /// Must be paired with DestroyLanguageSupport, or the GCHandle stays allocated.
   /// </summary>
-  internal static unsafe b.LanguageSupport* CreateLanguageSupport(b.LanguageSupport* t) {
-    AllocHandle((e*)t);
+  internal static unsafe CrtImplementationDetails.LanguageSupport* CreateLanguageSupport(CrtImplementationDetails.LanguageSupport* t) {
+    AllocHandle((StringHandle*)t);
     return t;
   }
-  internal static unsafe void DestroyLanguageSupport(b.LanguageSupport* t) {
-    FreeHandle((e*)t);
+  internal static unsafe void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* t) {
+    FreeHandle((StringHandle*)t);
   }
   [DebuggerStepThrough]
-  internal static unsafe e* AllocHandle(e* t) {
+  internal static unsafe StringHandle* AllocHandle(StringHandle* t) {
     // The handle starts with a null target, and SetHandleTarget fills it in later. Its value is
     // kept in the first 4 bytes of t.
     IntPtr intPtr = GCHandle.ToIntPtr(GCHandle.Alloc(null));
@@ -388,7 +388,7 @@ internal partial class Module1
     return t;
   }
   [DebuggerStepThrough]
-  internal static unsafe void FreeHandle(e* t) {
+  internal static unsafe void FreeHandle(StringHandle* t) {
     // Rebuilds the handle from the 4-byte slot. The slot is zeroed after Free, so a stale value is
     // not reused.
     nint intPtr = new IntPtr(*(int*)t);
@@ -397,7 +397,7 @@ internal partial class Module1
     *(int*)t = 0;
   }
   [DebuggerStepThrough]
-  internal static unsafe e* SetHandleTarget(e* t, string value) {
+  internal static unsafe StringHandle* SetHandleTarget(StringHandle* t, string value) {
     nint intPtr = new IntPtr(*(int*)t);
     GCHandle target = (GCHandle)intPtr;
     target.Target = value;
@@ -406,7 +406,7 @@ internal partial class Module1
   /// <summary>
   /// Returns null until SetHandleTarget has stored a string.
   /// </summary>
-  internal static unsafe string GetHandleTarget(e* t) {
+  internal static unsafe string GetHandleTarget(StringHandle* t) {
     nint intPtr = new IntPtr(*(int*)t);
     GCHandle target = (GCHandle)intPtr;
     return (string)target.Target;
@@ -534,7 +534,7 @@ internal partial class Module1
   }
   [DebuggerStepThrough]
   internal static ModuleHandle GetThisModuleHandle() {
-    return typeof(b.ThisModule).Module.ModuleHandle;
+    return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
   }
   [DebuggerStepThrough]
   internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken) {

@@ -4,7 +4,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace b
+namespace CrtImplementationDetails
 {
   internal class Progress
   {
@@ -25,10 +25,10 @@ namespace b
 }
 
 /// <summary>
-/// A 4-byte GCHandle slot.
+/// A 4-byte GCHandle slot whose target is a string.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct e
+internal struct StringHandle
 {
 }
 
@@ -64,21 +64,21 @@ internal partial class Module1
   internal static unsafe void dd() {
     KeepAliveCallback(null);
   }
-  internal static unsafe void ds(b.LanguageSupport* t) {
+  internal static unsafe void ds(CrtImplementationDetails.LanguageSupport* t) {
     domainFlag = AppDomain.CurrentDomain.IsDefaultAppDomain();
     if (domainFlag) {
       bd = true;
-      thirdState = b.Progress.State.Started;
+      thirdState = CrtImplementationDetails.Progress.State.Started;
       _initatexit_m();
-      thirdState = b.Progress.State.Finished;
+      thirdState = CrtImplementationDetails.Progress.State.Finished;
       bc = true;
     }
     else if (NeedsInitialization()) {
       InitializeDefaultDomain(t);
     }
-    fourthState = b.Progress.State.Started;
+    fourthState = CrtImplementationDetails.Progress.State.Started;
     _initatexit_app_domain();
-    fourthState = b.Progress.State.Finished;
+    fourthState = CrtImplementationDetails.Progress.State.Finished;
     initialized = 1;
     RegisterUnloadEvents(t);
   }
