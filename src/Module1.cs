@@ -235,7 +235,7 @@ internal partial class Module1
     int t;
     // && binds tighter than ||, so the startup-state test applies only to the second pair of
     // conditions.
-    if (cz() && !bc || da() && !be &&
+    if (cz() && !perProcessInitialized || da() && !nativeInitialized &&
         __native_startup_state == __enative_startup_state.__uninitialized) {
       t = 1;
     }
@@ -246,7 +246,7 @@ internal partial class Module1
   }
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool GetInitializedFlag() {
-    return bd;
+    return defaultDomainInitialized;
   }
   internal static void ResetInitialized() {
     initialized = 0;
@@ -291,13 +291,13 @@ internal partial class Module1
     // _cexit runs only on the branch below. Resetting the startup state to uninitialized lets
     // NeedsInitialization's second clause hold again later.
     _exit_callback();
-    bc = default;
-    if (bn) {
+    perProcessInitialized = default;
+    if (nativeExitPending) {
       _cexit();
       __native_startup_state = __enative_startup_state.__uninitialized;
-      bn = false;
+      nativeExitPending = false;
     }
-    be = false;
+    nativeInitialized = false;
     return 0;
   }
   [PrePrepareMethod]
@@ -312,7 +312,7 @@ internal partial class Module1
     }
     // The decrement result is captured before the exit callback runs, so dv runs only for the
     // caller that took the value to zero.
-    bool t = Interlocked.Decrement(ref bf) == 0;
+    bool t = Interlocked.Decrement(ref domainCount) == 0;
     _app_exit_callback();
     if ((byte)(t ? 1 : 0) != 0) {
       dv();
@@ -322,7 +322,7 @@ internal partial class Module1
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   internal static unsafe void CleanupOnFailure(CrtImplementationDetails.LanguageSupport* t, Exception innerException) {
     try {
-      bool t0 = Interlocked.Decrement(ref bf) == 0;
+      bool t0 = Interlocked.Decrement(ref domainCount) == 0;
       RunAppExitCallback();
       if (t0) {
         dv();
@@ -349,7 +349,7 @@ internal partial class Module1
       try {
       }
       finally {
-        Interlocked.Increment(ref bf);
+        Interlocked.Increment(ref domainCount);
         t0 = true;
       }
       ds(t);
@@ -514,9 +514,9 @@ internal partial class Module1
       // 128 bytes hold 32 entries of 4 bytes each. Begin and end start equal because the list is
       // empty, and both are kept encoded via _encode_pointer.
       IntPtr table = Marshal.AllocHGlobal(128);
-      bs = _encode_pointer(table.ToPointer());
-      bt = bs;
-      br = 32u;
+      __onexitbegin_m = _encode_pointer(table.ToPointer());
+      __onexitend_m = __onexitbegin_m;
+      __exit_list_size = 32u;
       result = 1;
     }
     return result;

@@ -40,20 +40,17 @@ internal partial class Module1
   internal static uint __native_dllmain_reason = uint.MaxValue;
   internal static uint __native_vcclrit_reason = uint.MaxValue;
   internal static __enative_startup_state __native_startup_state;
-  // Per-process initialization done.
-  internal static bool bc;
-  // The default domain was entered.
-  internal static bool bd;
-  // Native initialization done.
-  internal static bool be;
-  // Native initialization done by the module start.
-  internal static bool bn;
+  internal static bool perProcessInitialized;
+  internal static bool defaultDomainInitialized;
+  internal static bool nativeInitialized;
+  // Native initialization done by the module start, so _cexit runs at exit.
+  internal static bool nativeExitPending;
   // Domains that hold the module.
-  internal static int bf;
+  internal static int domainCount;
   // The process exit list: begin and end (encoded), and size.
-  internal static unsafe void* bs;
-  internal static unsafe void* bt;
-  internal static uint br;
+  internal static unsafe void* __onexitbegin_m;
+  internal static unsafe void* __onexitend_m;
+  internal static uint __exit_list_size;
 
   internal static bool cz() {
     return false;
@@ -67,11 +64,11 @@ internal partial class Module1
   internal static unsafe void ds(CrtImplementationDetails.LanguageSupport* t) {
     domainFlag = AppDomain.CurrentDomain.IsDefaultAppDomain();
     if (domainFlag) {
-      bd = true;
+      defaultDomainInitialized = true;
       thirdState = CrtImplementationDetails.Progress.State.Started;
       _initatexit_m();
       thirdState = CrtImplementationDetails.Progress.State.Finished;
-      bc = true;
+      perProcessInitialized = true;
     }
     else if (NeedsInitialization()) {
       InitializeDefaultDomain(t);
@@ -102,7 +99,7 @@ internal partial class Module1
     __onexitbegin_app_domain = RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
   }
   internal static unsafe void _exit_callback() {
-    bs = RunExitList(bs, bt);
+    __onexitbegin_m = RunExitList(__onexitbegin_m, __onexitend_m);
   }
   /// <summary>
   /// Calls the list's entries, the last registered first, frees its table and drops the lock
