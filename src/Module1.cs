@@ -235,7 +235,7 @@ internal partial class Module1
     int t;
     // && binds tighter than ||, so the startup-state test applies only to the second pair of
     // conditions.
-    if (cz() && !perProcessInitialized || da() && !nativeInitialized &&
+    if (HasPerProcess() && !perProcessInitialized || HasNative() && !nativeInitialized &&
         __native_startup_state == __enative_startup_state.__uninitialized) {
       t = 1;
     }
@@ -270,11 +270,12 @@ internal partial class Module1
     firstState = CrtImplementationDetails.Progress.State.__none;
   }
   internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* t) {
-    // The message is stored before the work runs, so a failure in dd reports this phase.
+    // The message is stored before the work runs, so a failure in InitializeDefaultDomainCore
+    // reports this phase.
     SetHandleTarget((StringHandle*)t, "The C++ module failed to load while attempting to " +
     "initialize the default appdomain." +
     "\n");
-    dd();
+    InitializeDefaultDomainCore();
   }
   [DebuggerStepThrough]
   internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* t) {
@@ -310,12 +311,12 @@ internal partial class Module1
         0) {
       return;
     }
-    // The decrement result is captured before the exit callback runs, so dv runs only for the
-    // caller that took the value to zero.
+    // The decrement result is captured before the exit callback runs, so UninitializeDefaultDomain
+    // runs only for the caller that took the value to zero.
     bool t = Interlocked.Decrement(ref domainCount) == 0;
     _app_exit_callback();
     if ((byte)(t ? 1 : 0) != 0) {
-      dv();
+      UninitializeDefaultDomain();
     }
   }
   [DebuggerStepThrough]
@@ -325,7 +326,7 @@ internal partial class Module1
       bool t0 = Interlocked.Decrement(ref domainCount) == 0;
       RunAppExitCallback();
       if (t0) {
-        dv();
+        UninitializeDefaultDomain();
       }
     }
     catch (Exception nested) {
@@ -352,7 +353,7 @@ internal partial class Module1
         Interlocked.Increment(ref domainCount);
         t0 = true;
       }
-      ds(t);
+      InitializeCore(t);
     }
     catch (Exception innerException) {
       if (t0) {
@@ -423,13 +424,13 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe void SetLockObject(object value) {
     lockHandle = null;
-    eh(value);
+    AllocLockHandle(value);
   }
   [DebuggerStepThrough]
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool IsLockInitialized() {
     int t;
-    if (ei() == null) {
+    if (GetLockObject() == null) {
       t = 0;
     }
     else {
@@ -444,28 +445,28 @@ internal partial class Module1
     if (!IsLockInitialized()) {
       object value = new object();
       lockHandle = null;
-      eh(value);
+      AllocLockHandle(value);
       lockRefCount = 0;
     }
     lockRefCount = lockRefCount + 1;
   }
   /// <summary>
-  /// When the count reaches 0, ej runs.
+  /// When the count reaches 0, FreeLockHandle runs.
   /// </summary>
   [DebuggerStepThrough]
   internal static void ReleaseLockReference() {
     lockRefCount = lockRefCount - 1;
     if (lockRefCount == 0) {
-      ej();
+      FreeLockHandle();
     }
   }
   [DebuggerStepThrough]
   internal static void EnterLock() {
-    Monitor.Enter(ei());
+    Monitor.Enter(GetLockObject());
   }
   [DebuggerStepThrough]
   internal static void ExitLock() {
-    Monitor.Exit(ei());
+    Monitor.Exit(GetLockObject());
   }
   /// <summary>
   /// Returns whether the monitor was entered. When no lock object exists, it returns false without
@@ -476,7 +477,7 @@ internal partial class Module1
   internal static bool TryEnterLock() {
     bool result = false;
     if (IsLockInitialized()) {
-      Monitor.Enter(ei());
+      Monitor.Enter(GetLockObject());
       result = true;
     }
     return result;
@@ -489,7 +490,7 @@ internal partial class Module1
   internal static bool TryExitLock() {
     bool result = false;
     if (IsLockInitialized()) {
-      Monitor.Exit(ei());
+      Monitor.Exit(GetLockObject());
       result = true;
     }
     return result;
@@ -504,7 +505,7 @@ internal partial class Module1
   internal static void TerminateLock() {
     lockRefCount = lockRefCount - 1;
     if (lockRefCount == 0) {
-      ej();
+      FreeLockHandle();
     }
   }
   [DebuggerStepThrough]

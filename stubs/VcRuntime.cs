@@ -52,16 +52,16 @@ internal partial class Module1
   internal static unsafe void* __onexitend_m;
   internal static uint __exit_list_size;
 
-  internal static bool cz() {
+  internal static bool HasPerProcess() {
     return false;
   }
-  internal static bool da() {
+  internal static bool HasNative() {
     return false;
   }
-  internal static unsafe void dd() {
+  internal static unsafe void InitializeDefaultDomainCore() {
     KeepAliveCallback(null);
   }
-  internal static unsafe void ds(CrtImplementationDetails.LanguageSupport* t) {
+  internal static unsafe void InitializeCore(CrtImplementationDetails.LanguageSupport* t) {
     domainFlag = AppDomain.CurrentDomain.IsDefaultAppDomain();
     if (domainFlag) {
       defaultDomainInitialized = true;
@@ -79,19 +79,19 @@ internal partial class Module1
     initialized = 1;
     RegisterUnloadEvents(t);
   }
-  internal static unsafe void dv() {
+  internal static unsafe void UninitializeDefaultDomain() {
     if (GetInitializedFlag()) {
       DomainExitCallback(null);
     }
   }
-  internal static unsafe void eh(object value) {
+  internal static unsafe void AllocLockHandle(object value) {
     lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
   }
-  internal static object ei() {
+  internal static object GetLockObject() {
     ValueType t = GetLockHandle();
     return t == null ? null : ((GCHandle)t).Target;
   }
-  internal static unsafe void ej() {
+  internal static unsafe void FreeLockHandle() {
     ((GCHandle)GetLockHandle()).Free();
     lockHandle = null;
   }
