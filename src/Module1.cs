@@ -163,18 +163,18 @@ internal partial class Module1
     else {
       t = 1;
     }
-    return (byte)t != 0;
+    return t != 0;
   }
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool IsProcessAttach() {
     // A reason of 1 is treated as process attach; IsInitializationAllowed compares against the
     // same value.
-    return (byte)((__native_dllmain_reason == 1u) ? 1 : 0) != 0;
+    return __native_dllmain_reason == 1u;
   }
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool IsProcessDetach() {
     // A reason of 0 is treated as process detach.
-    return (byte)((__native_dllmain_reason == 0u) ? 1 : 0) != 0;
+    return __native_dllmain_reason == 0u;
   }
   /// <summary>
   /// Same uint.MaxValue "unset" rule as HasDllMainReason, applied to the vcclrit reason.
@@ -188,7 +188,7 @@ internal partial class Module1
     else {
       t = 1;
     }
-    return (byte)t != 0;
+    return t != 0;
   }
   /// <summary>
   /// Allowed when no DllMain reason is recorded, or when a vcclrit reason is recorded. Otherwise it
@@ -203,7 +203,7 @@ internal partial class Module1
     else {
       t = 1;
     }
-    if ((byte)t == 0) {
+    if (t == 0) {
       return true;
     }
     int t0;
@@ -213,18 +213,18 @@ internal partial class Module1
     else {
       t0 = 1;
     }
-    if ((byte)t0 != 0) {
+    if (t0 != 0) {
       return true;
     }
     int t1;
-    if ((byte)((__native_dllmain_reason == 1u) ? 1 : 0) == 0 &&
-        (byte)((__native_dllmain_reason == 0u) ? 1 : 0) == 0) {
+    if (__native_dllmain_reason != 1u &&
+        __native_dllmain_reason != 0u) {
       t1 = 1;
     }
     else {
       t1 = 0;
     }
-    return (byte)t1 != 0;
+    return t1 != 0;
   }
   internal static unsafe int KeepAliveCallback(void* cookie) {
     GC.KeepAlive(int.MaxValue);
@@ -242,7 +242,7 @@ internal partial class Module1
     else {
       t = 0;
     }
-    return (byte)t != 0;
+    return t != 0;
   }
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool GetInitializedFlag() {
@@ -315,7 +315,7 @@ internal partial class Module1
     // runs only for the caller that took the value to zero.
     bool t = Interlocked.Decrement(ref domainCount) == 0;
     _app_exit_callback();
-    if ((byte)(t ? 1 : 0) != 0) {
+    if (t) {
       UninitializeDefaultDomain();
     }
   }
@@ -419,7 +419,7 @@ internal partial class Module1
       return null;
     }
     IntPtr value = new IntPtr(lockHandle);
-    return (ValueType)GCHandle.FromIntPtr(value);
+    return GCHandle.FromIntPtr(value);
   }
   [DebuggerStepThrough]
   internal static unsafe void SetLockObject(object value) {
@@ -436,7 +436,7 @@ internal partial class Module1
     else {
       t = 1;
     }
-    return (byte)t != 0;
+    return t != 0;
   }
   [DebuggerStepThrough]
   internal static unsafe void AddLockReference() {

@@ -40,10 +40,9 @@ public partial class CameraMethods : IDisposable
   [SpecialName]
   protected void raise_OnImageCapture(int value0, byte[] value1)
   {
-    CaptureCallbackDelegate t = null;
     // Copying to a local means an unsubscribe between the null check and the call cannot leave a
     // null delegate.
-    t = this.imageCaptureHandlers;
+    CaptureCallbackDelegate t = this.imageCaptureHandlers;
     if (t != null) {
       t(value0, value1);
     }
