@@ -40,7 +40,7 @@ internal partial class Module1
   [DllImport("msvcrt.dll", EntryPoint = "_amsg_exit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void _amsg_exit(int p0);
+  public static extern void _amsg_exit(int rterrnum);
 
   [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
   [SuppressUnmanagedCodeSecurity]
@@ -49,17 +49,17 @@ internal partial class Module1
   [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void Sleep(uint p0);
+  public static extern void Sleep(uint dwMilliseconds);
 
   [DllImport("msvcm90.dll", EntryPoint = "ThrowModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void ThrowModuleLoadException(string p0, Exception p1);
+  public static extern void ThrowModuleLoadException(string errorMessage, Exception innerException);
 
   [DllImport("msvcm90.dll", EntryPoint = "ThrowModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void ThrowModuleLoadException(string p0);
+  public static extern void ThrowModuleLoadException(string errorMessage);
 
   [DllImport("msvcm90.dll", EntryPoint = "RaiseLoadError", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -69,10 +69,10 @@ internal partial class Module1
   [DllImport("msvcm90.dll", EntryPoint = "ThrowNestedModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern void ThrowNestedModuleLoadException(Exception p0, Exception p1);
+  public static extern void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException);
 
   [SuppressUnmanagedCodeSecurity]
-  public static partial void RegisterModuleUninitializer(EventHandler p0);
+  public static partial void RegisterModuleUninitializer(EventHandler handler);
 
   [DllImport("msvcrt.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -80,10 +80,10 @@ internal partial class Module1
   public static extern void _cexit();
 
   [SuppressUnmanagedCodeSecurity]
-  public static unsafe partial void* _encode_pointer(void* p0);
+  public static unsafe partial void* _encode_pointer(void* ptr);
 
   [SuppressUnmanagedCodeSecurity]
-  public static unsafe partial void* _decode_pointer(void* p0);
+  public static unsafe partial void* _decode_pointer(void* ptr);
 
   [DllImport("msvcrt.dll", EntryPoint = "_encoded_null", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -93,62 +93,62 @@ internal partial class Module1
   [DllImport("msvcrt.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+  public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
   [DllImport("msvcrt.dll", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* @new(uint p0);
+  public static extern unsafe void* @new(uint size);
 
   [DllImport("oleaut32.dll", EntryPoint = "SysFreeString", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void SysFreeString(char* p0);
+  public static extern unsafe void SysFreeString(char* bstrString);
 
   [DllImport("ole32.dll", EntryPoint = "CoTaskMemFree", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void CoTaskMemFree(void* p0);
+  public static extern unsafe void CoTaskMemFree(void* pv);
 
   [DllImport("oleaut32.dll", EntryPoint = "OleCreatePropertyFrame", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int OleCreatePropertyFrame(HWND__* p0, uint p1, uint p2, char* p3, uint p4, IUnknown** p5, uint p6, _GUID* p7, uint p8, uint p9, void* p10);
+  public static extern unsafe int OleCreatePropertyFrame(HWND__* hwndOwner, uint x, uint y, char* lpszCaption, uint cObjects, IUnknown** ppUnk, uint cPages, _GUID* pPageClsID, uint lcid, uint dwReserved, void* pvReserved);
 
   [DllImport("msvcrt.dll", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void delete(void* p0);
+  public static extern unsafe void delete(void* block);
 
   [DllImport("msvcrt.dll", EntryPoint = "memset", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void* memset(void* p0, int p1, uint p2);
+  public static extern unsafe void* memset(void* dest, int c, uint count);
 
   [DllImport("oleaut32.dll", EntryPoint = "VariantInit", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe void VariantInit(tagVARIANT* p0);
+  public static extern unsafe void VariantInit(tagVARIANT* pvarg);
 
   [DllImport("msvcrt.dll", EntryPoint = "memcmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int memcmp(void* p0, void* p1, uint p2);
+  public static extern unsafe int memcmp(void* buffer1, void* buffer2, uint count);
 
   [DllImport("ole32.dll", EntryPoint = "CoCreateInstance", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int CoCreateInstance(_GUID* p0, IUnknown* p1, uint p2, _GUID* p3, void** p4);
+  public static extern unsafe int CoCreateInstance(_GUID* rclsid, IUnknown* pUnkOuter, uint dwClsContext, _GUID* riid, void** ppv);
 
   [DllImport("oleaut32.dll", EntryPoint = "VariantClear", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe int VariantClear(tagVARIANT* p0);
+  public static extern unsafe int VariantClear(tagVARIANT* pvarg);
 
   [DllImport("oleaut32.dll", EntryPoint = "SysAllocString", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  public static extern unsafe char* SysAllocString(char* p0);
+  public static extern unsafe char* SysAllocString(char* psz);
 
   /// <summary>
   /// uint.MaxValue marks the DllMain reason as unset, so this is false until a reason has been

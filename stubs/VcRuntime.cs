@@ -116,14 +116,14 @@ internal partial class Module1
     }
     return null;
   }
-  public static partial void RegisterModuleUninitializer(EventHandler p0) {
-    AppDomain.CurrentDomain.DomainUnload += p0;
-    AppDomain.CurrentDomain.ProcessExit += p0;
+  public static partial void RegisterModuleUninitializer(EventHandler handler) {
+    AppDomain.CurrentDomain.DomainUnload += handler;
+    AppDomain.CurrentDomain.ProcessExit += handler;
   }
-  public static unsafe partial void* _encode_pointer(void* p0) {
-    return p0;
+  public static unsafe partial void* _encode_pointer(void* ptr) {
+    return ptr;
   }
-  public static unsafe partial void* _decode_pointer(void* p0) {
-    return p0;
+  public static unsafe partial void* _decode_pointer(void* ptr) {
+    return ptr;
   }
 }

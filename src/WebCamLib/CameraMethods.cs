@@ -38,13 +38,13 @@ public partial class CameraMethods : IDisposable
   }
 
   [SpecialName]
-  protected void raise_OnImageCapture(int value0, byte[] value1)
+  protected void raise_OnImageCapture(int dwSize, byte[] abData)
   {
     // Copying to a local means an unsubscribe between the null check and the call cannot leave a
     // null delegate.
     CaptureCallbackDelegate t = this.imageCaptureHandlers;
     if (t != null) {
-      t(value0, value1);
+      t(dwSize, abData);
     }
   }
 
@@ -86,9 +86,9 @@ public partial class CameraMethods : IDisposable
       this.Cleanup();
     }
   }
-  protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+  protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
   {
-    if (t) {
+    if (disposing) {
       DisposeCore();
     }
     else {
